@@ -96,7 +96,7 @@ namespace ResourceManager
 
             // Even an up-to-date product takes references, so that a shared resource is not
             // released while this product still needs it.
-            if (resset.GetProductStat() == ProductResSet.ResourceStat.UpToDate)
+            if (resset.GetProductStat() == ProductResSet.ResourceStat.Ready)
             {
                 AddProductResRef(resset);
                 m_bNeedRefreshStat = true;

@@ -44,7 +44,7 @@ namespace ResourceManager
             pManager.RequestProduct(pid);
             ProductResSet resset = pResSet[pid];
 
-            if (resset.GetProductStat() == ProductResSet.ResourceStat.UpToDate)
+            if (resset.GetProductStat() == ProductResSet.ResourceStat.Ready)
             {
                 AddProductResRef(resset, ResInfoDict);
                 resultClass.m_bNeedRefreshStat = true;
@@ -55,7 +55,7 @@ namespace ResourceManager
             resultClass.m_bNeedRefreshStat = true;
 
             // --------------------------step 1-----------------------
-            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.Target, cache, ResInfoDict, crc, webCall, resultClass, 0.1f, json));
+            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.TARGET, cache, ResInfoDict, crc, webCall, resultClass, 0.1f, json));
             // m_Result is only set by SyncResult at the end of SyncResources, so this reads the
             // result of the stage just run.
             if (resultClass.m_Result < 0)
@@ -72,7 +72,7 @@ namespace ResourceManager
 
             // --------------------------step 2-----------------------
             resset.InitDataset_ModelDependents(ResInfoDict.m_TargetInfoManager, ResInfoDict.m_DatasetInfoManager, ResInfoDict.m_ModelInfoManager);
-            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.Dataset, cache, ResInfoDict, crc, webCall, resultClass, 0.2f, json));
+            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.DATASET, cache, ResInfoDict, crc, webCall, resultClass, 0.2f, json));
             if (resultClass.m_Result < 0)
             {
                 yield break;
@@ -84,7 +84,7 @@ namespace ResourceManager
             }
 
             // --------------------------step 3-----------------------
-            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.Model, cache, ResInfoDict, crc, webCall, resultClass, 0.45f, json));
+            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.MODEL, cache, ResInfoDict, crc, webCall, resultClass, 0.45f, json));
             if (resultClass.m_Result < 0)
             {
                 yield break;
@@ -97,7 +97,7 @@ namespace ResourceManager
 
             // --------------------------step 4-----------------------
             resset.InitVideoDependents(ResInfoDict.m_ModelInfoManager, ResInfoDict.m_VideoInfoManager);
-            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.Video, cache, ResInfoDict, crc, webCall, resultClass, 0.25f, json));
+            yield return parent.StartCoroutine(SyncResources(parent, resset, ResourceType.VIDEO, cache, ResInfoDict, crc, webCall, resultClass, 0.25f, json));
             if (resultClass.m_Result >= 0)
             {
                 resultClass.m_ProgressClass.SetOffset(1f);
@@ -218,19 +218,19 @@ namespace ResourceManager
         {
             switch (resType)
             {
-                case ResourceType.Target:
+                case ResourceType.TARGET:
                     pset.CheckTargetUpdate(cache.m_AllTargetWebInfo, ResInfoDict.m_TargetInfoManager);
                     break;
 
-                case ResourceType.Dataset:
+                case ResourceType.DATASET:
                     pset.CheckDatasetUpdate(cache.m_AllDatasetWebInfo, ResInfoDict.m_DatasetInfoManager);
                     break;
 
-                case ResourceType.Model:
+                case ResourceType.MODEL:
                     pset.CheckModelUpdate(cache.m_AllModelWebInfo, ResInfoDict.m_ModelInfoManager);
                     break;
 
-                case ResourceType.Video:
+                case ResourceType.VIDEO:
                     pset.CheckVideoUpdate(cache.m_AllVideoWebInfo, ResInfoDict.m_VideoInfoManager);
                     break;
             }
@@ -246,19 +246,19 @@ namespace ResourceManager
 
             switch (resType)
             {
-                case ResourceType.Target:
+                case ResourceType.TARGET:
                     pset.GetUnReadyTargetsAssetIDs(unfinishset);
                     return pset.GetAllTargetsAssetCount();
 
-                case ResourceType.Dataset:
+                case ResourceType.DATASET:
                     pset.GetUnReadyDatasetIDs(unfinishset);
                     return pset.GetAllDatasetCount();
 
-                case ResourceType.Model:
+                case ResourceType.MODEL:
                     pset.GetUnReadyModelsAssetIDs(unfinishset);
                     return pset.GetAllModelsAssetCount();
 
-                case ResourceType.Video:
+                case ResourceType.VIDEO:
                     pset.GetUnReadyVideoIDs(unfinishset);
                     return pset.GetAllVideoCount();
 
@@ -273,19 +273,19 @@ namespace ResourceManager
         {
             switch (resType)
             {
-                case ResourceType.Target:
+                case ResourceType.TARGET:
                     ResInfoDict.m_TargetInfoManager.DecRef(pid);
                     break;
 
-                case ResourceType.Dataset:
+                case ResourceType.DATASET:
                     ResInfoDict.m_DatasetInfoManager.DecRef(pid);
                     break;
 
-                case ResourceType.Model:
+                case ResourceType.MODEL:
                     ResInfoDict.m_ModelInfoManager.DecRef(pid);
                     break;
 
-                case ResourceType.Video:
+                case ResourceType.VIDEO:
                     ResInfoDict.m_VideoInfoManager.DecRef(pid);
                     break;
 
@@ -303,7 +303,7 @@ namespace ResourceManager
 
             switch (resType)
             {
-                case ResourceType.Target:
+                case ResourceType.TARGET:
                     pset.AddAllTargetsAssetIDs(tempset);
                     foreach (string aid in tempset)
                     {
@@ -311,7 +311,7 @@ namespace ResourceManager
                     }
                     break;
 
-                case ResourceType.Dataset:
+                case ResourceType.DATASET:
                     pset.AddAllDatasetIDs(tempset);
                     foreach (string did in tempset)
                     {
@@ -319,7 +319,7 @@ namespace ResourceManager
                     }
                     break;
 
-                case ResourceType.Model:
+                case ResourceType.MODEL:
                     pset.AddAllModelsAssetIDs(tempset);
                     foreach (string aid in tempset)
                     {
@@ -327,7 +327,7 @@ namespace ResourceManager
                     }
                     break;
 
-                case ResourceType.Video:
+                case ResourceType.VIDEO:
                     pset.AddAllVideoIDs(tempset);
                     foreach (string did in tempset)
                     {

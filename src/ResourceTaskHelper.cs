@@ -465,7 +465,7 @@ namespace ResourceManager
 
             foreach(string id in m_RequestInfoIDs)
             {
-                WebFileInfo fileinfo = g_WebInfoCache.GetDatasetInfo(id);
+                WebFileInfo fileinfo = g_WebInfoCache.GetVideoInfo(id);
 
                 if(fileinfo == null)
                 {

@@ -1,0 +1,9 @@
+namespace ResourceManager
+{
+    /// <summary>
+    /// A dataset's local info.
+    /// </summary>
+    public class DatasetInfo : ResourceInfo
+    {
+    }
+}

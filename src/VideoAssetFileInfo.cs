@@ -1,0 +1,9 @@
+namespace ResourceManager
+{
+    /// <summary>
+    /// A video's local info.
+    /// </summary>
+    public class VideoAssetFileInfo : ResourceInfo
+    {
+    }
+}
