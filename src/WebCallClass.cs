@@ -31,19 +31,22 @@ namespace WebCommu
         {
             result.Begin();
             Task fetch = Fetch(new Uri(m_BaseAddress, address), result, result.Token);
-            while (!fetch.IsCompleted)
+            // the answer comes a frame later at the soonest, however fast the server
+            do
             {
                 yield return null;
             }
+            while (!fetch.IsCompleted);
 
-            if (fetch.Status == TaskStatus.RanToCompletion)
+            // observed here, so a failed call raises nothing later
+            _ = fetch.Exception;
+            // a cancel that comes before the routine goes on wins over an answer already in
+            if (fetch.Status == TaskStatus.RanToCompletion && !result.IsCancelled)
             {
                 result.m_Result = (int)EM_COREMODULE_RESULT.OK;
             }
             else
             {
-                // observed here, so a failed call raises nothing later
-                _ = fetch.Exception;
                 result.m_Bytes = null;
                 result.m_Result = result.IsCancelled ? (int)EM_COREMODULE_RESULT.USER_CANCELLED : (int)EM_COREMODULE_RESULT.FAILED;
             }
