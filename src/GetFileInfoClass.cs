@@ -51,14 +51,15 @@ namespace WebCommu
                 }
             }
 
-            if (answer == null || answer.m_Status <= 0)
+            if (answer == null)
             {
-                int failure = result.m_Result < 0 ? result.m_Result : (int)EM_COREMODULE_RESULT.FAILED;
-                callback(answer == null ? failure : answer.m_Status, answer == null ? "" : answer.m_Message, new List<WebFileInfo>());
-                yield break;
+                // the call failed or was cancelled, or its answer was not an info answer
+                callback(result.m_Result < 0 ? result.m_Result : (int)EM_COREMODULE_RESULT.FAILED, "", new List<WebFileInfo>());
             }
-
-            callback(answer.m_Status, answer.m_Message, answer.m_Files ?? new List<WebFileInfo>());
+            else
+            {
+                callback(answer.m_Status, answer.m_Message, answer.m_Status > 0 && answer.m_Files != null ? answer.m_Files : new List<WebFileInfo>());
+            }
         }
 
         // the answer's shape, filled by the JSON reader

@@ -20,7 +20,7 @@ namespace WebCommu
         public WebCallResultClass()
         {
             m_Cancel = new CancellationTokenSource();
-            Reset();
+            Begin();
         }
 
         /// <summary>
