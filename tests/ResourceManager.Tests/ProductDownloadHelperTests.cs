@@ -7,12 +7,6 @@ namespace ResourceManager.Tests
 {
     public class ProductDownloadHelperTests
     {
-        private static readonly string[][] s_ProductOneFiles = new string[][]
-        {
-            new[] { "targets", "T1" }, new[] { "targets", "T2" }, new[] { "datasets", "D1" },
-            new[] { "models", "M1" }, new[] { "models", "M2" }, new[] { "videos", "V1" },
-        };
-
         [Fact]
         public void DownloadProductFetchesEveryStageWithProgressUpToOne()
         {
@@ -23,15 +17,8 @@ namespace ResourceManager.Tests
                 world.Run(world.m_ProductHelper.DownloadProduct(1, world.m_Products, world.m_ResSets), () => progress.Add(world.m_ProductHelper.GetProductDownloadProgress()));
 
                 Assert.Equal(1, world.m_ProductHelper.m_DownloadResult);
-                foreach (string[] file in s_ProductOneFiles)
-                {
-                    Assert.Equal(world.ServerBytes(file[1]), File.ReadAllBytes(world.LocalPath(file[0], file[1])));
-                }
-                for (int i = 1; i < progress.Count; i++)
-                {
-                    Assert.True(progress[i] >= progress[i - 1], "progress fell back at frame " + i);
-                }
-                Assert.Equal(1f, progress[progress.Count - 1], 4);
+                world.AssertProductOneFetched();
+                TestWorld.AssertRisesToOne(progress);
                 Assert.Equal(ProductResSet.ResourceStat.Ready, world.m_ProductHelper.RefreshProductStat(1, world.m_ResSets));
             }
         }
@@ -66,7 +53,7 @@ namespace ResourceManager.Tests
             {
                 world.DownloadProduct(1);
                 DateTime old = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                foreach (string[] file in s_ProductOneFiles)
+                foreach (string[] file in TestWorld.s_ProductOneFiles)
                 {
                     File.SetLastWriteTimeUtc(world.LocalPath(file[0], file[1]), old);
                 }
@@ -88,7 +75,7 @@ namespace ResourceManager.Tests
                 world.DownloadProduct(1);
                 Assert.Equal(1, world.m_ProductHelper.m_DownloadResult);
                 Assert.Equal(world.ServerBytes("T1"), File.ReadAllBytes(world.LocalPath("targets", "T1")));
-                foreach (string[] file in s_ProductOneFiles)
+                foreach (string[] file in TestWorld.s_ProductOneFiles)
                 {
                     Assert.Equal(file[1] == "T1", File.GetLastWriteTimeUtc(world.LocalPath(file[0], file[1])) != old);
                 }

@@ -30,15 +30,8 @@ namespace ResourceManager.Tests
 
                 Assert.Equal(1, result.m_Result);
                 Assert.True(result.m_bNeedRefreshStat);
-                for (int i = 1; i < progress.Count; i++)
-                {
-                    Assert.True(progress[i] >= progress[i - 1], "progress fell back at frame " + i);
-                }
-                Assert.Equal(1f, progress[progress.Count - 1], 4);
-                foreach (string[] file in new[] { new[] { "targets", "T1" }, new[] { "targets", "T2" }, new[] { "datasets", "D1" }, new[] { "models", "M1" }, new[] { "models", "M2" }, new[] { "videos", "V1" } })
-                {
-                    Assert.Equal(world.ServerBytes(file[1]), File.ReadAllBytes(world.LocalPath(file[0], file[1])));
-                }
+                TestWorld.AssertRisesToOne(progress);
+                world.AssertProductOneFetched();
                 Assert.Equal(ProductResSet.ResourceStat.Ready, ProductDownloadHelper_Alt.RefreshProductStat(1, world.m_ResSets, dicts, world.m_TaskHelper.g_WebInfoCache));
             }
         }

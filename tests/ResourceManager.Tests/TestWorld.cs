@@ -23,6 +23,13 @@ namespace ResourceManager.Tests
     /// </summary>
     public class TestWorld : IDisposable
     {
+        // every local file of product 1, as kind folder and id
+        public static readonly string[][] s_ProductOneFiles = new string[][]
+        {
+            new[] { "targets", "T1" }, new[] { "targets", "T2" }, new[] { "datasets", "D1" },
+            new[] { "models", "M1" }, new[] { "models", "M2" }, new[] { "videos", "V1" },
+        };
+
         public string m_Root;
         public ResourceServer m_Server;
         public WebCallClass m_WebCall;
@@ -128,6 +135,29 @@ namespace ResourceManager.Tests
         public string LocalPath(string kind, string id)
         {
             return Path.Combine(LocalFolder(kind), id);
+        }
+
+        /// <summary>
+        /// Every local file of product 1 holds the server's bytes.
+        /// </summary>
+        public void AssertProductOneFetched()
+        {
+            foreach (string[] file in s_ProductOneFiles)
+            {
+                Assert.Equal(ServerBytes(file[1]), File.ReadAllBytes(LocalPath(file[0], file[1])));
+            }
+        }
+
+        /// <summary>
+        /// The progress seen frame by frame never falls and ends at 1.
+        /// </summary>
+        public static void AssertRisesToOne(List<float> progress)
+        {
+            for (int i = 1; i < progress.Count; i++)
+            {
+                Assert.True(progress[i] >= progress[i - 1], "progress fell back at frame " + i);
+            }
+            Assert.Equal(1f, progress[progress.Count - 1], 4);
         }
 
         public ResourceInfoDictionarySet InfoDicts()
