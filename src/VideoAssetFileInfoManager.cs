@@ -19,7 +19,8 @@ namespace ResourceManager
 
         /// <summary>
         /// Null when the local copy is not older than the server's, else a task that downloads it.
-        /// The JSON wrapper is taken as the callers hand it in; a video file is written as it arrives.
+        /// The JSON wrapper is taken as the callers hand it in and left unused: a video is a plain
+        /// file, written whole as the server sends it.
         /// </summary>
         public VideoAssetDownloadTask GenTask(WebFileInfo webinfo, JsonInterface json)
         {

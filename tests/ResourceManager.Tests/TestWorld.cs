@@ -87,7 +87,7 @@ namespace ResourceManager.Tests
         }
 
         /// <summary>
-        /// Writes (or replaces) a record in files.json and its desktop file.
+        /// Writes (or replaces) a record in files.json and its file in the server's data folder.
         /// </summary>
         public void Publish(string id, ResourceType type, int ver, string desc, string[] datasets, string[] models, string[] videos)
         {
