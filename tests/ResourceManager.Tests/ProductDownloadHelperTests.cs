@@ -115,28 +115,28 @@ namespace ResourceManager.Tests
                 world.DownloadProduct(1);
                 world.DownloadProduct(2);
                 TargetAssetBundleInfoManager targets = world.m_TaskHelper.g_TargetInfoManager;
-                Assert.Equal(new[] { 1, 2 }, Sorted(targets.m_ProductRefs["T2"]));
+                Assert.Equal(new[] { 1, 2 }, new SortedSet<int>(targets.m_ProductRefs["T2"]));
 
                 world.m_ProductHelper.DeleteProduct(1, world.m_Products);
                 Assert.Equal(new[] { 2 }, world.m_Products.m_RequestedProducts);
-                Assert.Equal(new[] { 2 }, Sorted(targets.m_ProductRefs["T2"]));
+                Assert.Equal(new[] { 2 }, new SortedSet<int>(targets.m_ProductRefs["T2"]));
                 Assert.False(targets.m_ProductRefs.ContainsKey("T1"));
-                Assert.Equal(new[] { 2 }, Sorted(world.m_TaskHelper.g_DatasetInfoManager.m_ProductRefs["D1"]));
+                Assert.Equal(new[] { 2 }, new SortedSet<int>(world.m_TaskHelper.g_DatasetInfoManager.m_ProductRefs["D1"]));
                 Assert.False(world.m_TaskHelper.g_ModelInfoManager.m_ProductRefs.ContainsKey("M1"));
                 Assert.False(world.m_TaskHelper.g_VideoInfoManager.m_ProductRefs.ContainsKey("V1"));
                 Assert.True(File.Exists(world.LocalPath("targets", "T1")));
 
                 world.m_ProductHelper.RefreshProductResRef(1, world.m_ResSets);
-                Assert.Equal(new[] { 1 }, Sorted(world.m_TaskHelper.g_VideoInfoManager.m_ProductRefs["V1"]));
+                Assert.Equal(new[] { 1 }, new SortedSet<int>(world.m_TaskHelper.g_VideoInfoManager.m_ProductRefs["V1"]));
                 world.m_ProductHelper.DeleteProduct(1, world.m_Products);
                 world.m_ProductHelper.AddProductResRef(1, world.m_ResSets);
-                Assert.Equal(new[] { 1, 2 }, Sorted(targets.m_ProductRefs["T2"]));
-                Assert.Equal(new[] { 1 }, Sorted(world.m_TaskHelper.g_ModelInfoManager.m_ProductRefs["M1"]));
+                Assert.Equal(new[] { 1, 2 }, new SortedSet<int>(targets.m_ProductRefs["T2"]));
+                Assert.Equal(new[] { 1 }, new SortedSet<int>(world.m_TaskHelper.g_ModelInfoManager.m_ProductRefs["M1"]));
 
                 world.m_ProductHelper.DeleteProduct(1, world.m_Products);
                 world.m_ProductHelper.RefreshProductResRef(99, world.m_ResSets);
                 world.m_ProductHelper.AddProductResRef(99, world.m_ResSets);
-                Assert.Equal(new[] { "T2", "T3" }, Sorted(targets.m_ProductRefs.Keys));
+                Assert.Equal(new[] { "T2", "T3" }, new SortedSet<string>(targets.m_ProductRefs.Keys));
             }
         }
 
@@ -154,20 +154,6 @@ namespace ResourceManager.Tests
                 Assert.False(File.Exists(world.LocalPath("targets", "T_MISSING")));
                 Assert.Empty(Directory.GetFiles(world.LocalFolder("datasets")));
             }
-        }
-
-        private static int[] Sorted(IEnumerable<int> values)
-        {
-            List<int> list = new List<int>(values);
-            list.Sort();
-            return list.ToArray();
-        }
-
-        private static string[] Sorted(IEnumerable<string> values)
-        {
-            List<string> list = new List<string>(values);
-            list.Sort(StringComparer.Ordinal);
-            return list.ToArray();
         }
     }
 }
