@@ -22,8 +22,7 @@ namespace ResourceManager
         /// </summary>
         public ProductInfo GetProduct(int id)
         {
-            ProductInfo info;
-            return m_Products.TryGetValue(id, out info) ? info : null;
+            return m_Products.GetValueOrDefault(id);
         }
 
         public void RequestProduct(int id)

@@ -28,8 +28,7 @@ namespace ResourceManager
         /// </summary>
         protected TInfo GetInfo(string id)
         {
-            TInfo info;
-            return m_Infos.TryGetValue(id, out info) ? info : null;
+            return m_Infos.GetValueOrDefault(id);
         }
 
         /// <summary>

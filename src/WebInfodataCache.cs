@@ -41,27 +41,27 @@ namespace WebCommu
 
         public WebFileInfo GetTargetInfo(string id)
         {
-            return GetInfo(m_AllTargetWebInfo, id);
+            return m_AllTargetWebInfo.GetValueOrDefault(id);
         }
 
         public WebFileInfo GetDatasetInfo(string id)
         {
-            return GetInfo(m_AllDatasetWebInfo, id);
+            return m_AllDatasetWebInfo.GetValueOrDefault(id);
         }
 
         public WebFileInfo GetModelInfo(string id)
         {
-            return GetInfo(m_AllModelWebInfo, id);
+            return m_AllModelWebInfo.GetValueOrDefault(id);
         }
 
         public WebFileInfo GetVideoInfo(string id)
         {
-            return GetInfo(m_AllVideoWebInfo, id);
+            return m_AllVideoWebInfo.GetValueOrDefault(id);
         }
 
         public WebFileInfo GetImageInfo(string id)
         {
-            return GetInfo(m_AllImageWebInfo, id);
+            return m_AllImageWebInfo.GetValueOrDefault(id);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace WebCommu
         {
             foreach (Dictionary<string, WebFileInfo> kind in AllKinds())
             {
-                WebFileInfo info = GetInfo(kind, id);
+                WebFileInfo info = kind.GetValueOrDefault(id);
                 if (info != null)
                 {
                     return info;
@@ -140,12 +140,6 @@ namespace WebCommu
             {
                 kind[info.m_ID] = info;
             }
-        }
-
-        private static WebFileInfo GetInfo(Dictionary<string, WebFileInfo> kind, string id)
-        {
-            WebFileInfo info;
-            return kind.TryGetValue(id, out info) ? info : null;
         }
 
         private Dictionary<string, WebFileInfo> GetKind(int type)
