@@ -1493,7 +1493,7 @@ namespace ResourceManager
         void OnDownloadResResult(int result, string id)
         {
             //Do not add m_FailedDownloadTask  
-            if (result == 17)
+            if (result == ResourceDownloadTask.c_DownloadOK)
             {
                 m_DownloadResOffset += m_DownloadResDelta;
             }

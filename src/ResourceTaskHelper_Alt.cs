@@ -473,7 +473,7 @@ namespace ResourceManager
                     {
                         // Only status 17 counts as a finished download, and any other status sends
                         // the id back for another info query and download.
-                        if (17 != stat)
+                        if (ResourceDownloadTask.c_DownloadOK != stat)
                         {
                             // work around
                             queryInfoSet.Add(id);
@@ -754,7 +754,7 @@ namespace ResourceManager
                     currtask = downloadList[i];
                     UnityAction<int, string> eachsuccessdele = (int stat, string id) =>
                     {
-                        if (17 != stat)
+                        if (ResourceDownloadTask.c_DownloadOK != stat)
                         {
                             // work around
                             queryInfoSet.Add(id);
