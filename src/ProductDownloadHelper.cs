@@ -56,7 +56,7 @@ namespace ResourceManager
             m_ResInfoHelper.ResetDownloadFlag();
             m_bNeedRefreshStat = false;
 
-            m_DownloadResult = 1;
+            m_DownloadResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
         }
 
         public float GetProductDownloadProgress()
@@ -75,7 +75,7 @@ namespace ResourceManager
         {
             if (m_bCancel)
             {
-                m_DownloadResult = -2;
+                m_DownloadResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -86,7 +86,7 @@ namespace ResourceManager
             // finished one by that flag alone; check m_DownloadResult for -1.
             if (!pResSet.ContainsKey(id))
             {
-                m_DownloadResult = -1;
+                m_DownloadResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
                 yield break;
             }
 
@@ -123,7 +123,7 @@ namespace ResourceManager
             m_ProductDownloadProgressOffset = 0.1f;
             if (m_bCancel)
             {
-                m_DownloadResult = -2;
+                m_DownloadResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -142,7 +142,7 @@ namespace ResourceManager
             m_ProductDownloadProgressOffset = 0.3f;
             if (m_bCancel)
             {
-                m_DownloadResult = -2;
+                m_DownloadResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -159,7 +159,7 @@ namespace ResourceManager
             m_ProductDownloadProgressOffset = 0.75f;
             if (m_bCancel)
             {
-                m_DownloadResult = -2;
+                m_DownloadResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 

@@ -388,7 +388,7 @@ namespace ResourceManager
 
             public ResultClass()
             {
-                m_Result = 1;
+                m_Result = (int)COREModule.EM_COREMODULE_RESULT.OK;
                 m_bNeedRefreshStat = false;
 
                 m_ProgressClass = new GetProgressClass();
@@ -408,7 +408,7 @@ namespace ResourceManager
             public void Reset()
             {
                 m_bNeedRefreshStat = false;
-                m_Result = 1;
+                m_Result = (int)COREModule.EM_COREMODULE_RESULT.OK;
                 m_SubResult.Reset();
                 m_ProgressClass.Reset();
             }

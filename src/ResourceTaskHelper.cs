@@ -98,11 +98,11 @@ namespace ResourceManager
         {
             if (m_RequestInfoIDs.Count < 1)
             {
-                m_TaskResult = 1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                 yield break;
             }
 
-            m_TaskResult = -1;
+            m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
             int retry = c_RetryTime;
             do
             {
@@ -113,7 +113,7 @@ namespace ResourceManager
 
                 if (m_TaskResult > 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     break;
                 }
 
@@ -140,11 +140,11 @@ namespace ResourceManager
         {
             if (m_RequestInfoIDs.Count < 1)
             {
-                m_TaskResult = 1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                 yield break;
             }
 
-            m_TaskResult = -1;
+            m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
             int retry = c_RetryTime;
             do
             {
@@ -155,7 +155,7 @@ namespace ResourceManager
 
                 if (m_TaskResult > 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     break;
                 }
 
@@ -178,11 +178,11 @@ namespace ResourceManager
         {
             if (m_RequestInfoIDs.Count < 1)
             {
-                m_TaskResult = 1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                 yield break;
             }
 
-            m_TaskResult = -1;
+            m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
             int retry = c_RetryTime;
             do
             {
@@ -193,7 +193,7 @@ namespace ResourceManager
 
                 if (m_TaskResult > 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     break;
                 }
 
@@ -216,11 +216,11 @@ namespace ResourceManager
         {
             if (m_RequestInfoIDs.Count < 1)
             {
-                m_TaskResult = 1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                 yield break;
             }
 
-            m_TaskResult = -1;
+            m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
             int retry = c_RetryTime;
             do
             {
@@ -231,7 +231,7 @@ namespace ResourceManager
 
                 if (m_TaskResult > 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     break;
                 }
 
@@ -254,11 +254,11 @@ namespace ResourceManager
         {
             if (m_RequestInfoIDs.Count < 1)
             {
-                m_TaskResult = 1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                 yield break;
             }
 
-            m_TaskResult = -1;
+            m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
             int retry = c_RetryTime;
             do
             {
@@ -269,7 +269,7 @@ namespace ResourceManager
 
                 if (m_TaskResult > 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     break;
                 }
 
@@ -324,7 +324,7 @@ namespace ResourceManager
             m_DownloadTask.Clear();
 
             int retry = c_RetryTime;
-            m_TaskResult = -1;
+            m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
             do
             {
 
@@ -334,7 +334,7 @@ namespace ResourceManager
 
                 if (m_TaskResult > 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     break;
                 }
 
@@ -493,7 +493,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     break;
                 }
                 m_CurrentTask = m_DownloadTask[i];
@@ -535,7 +535,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -566,13 +566,13 @@ namespace ResourceManager
 
                 }
 
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
                 m_CurrentTask = null;
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -585,14 +585,14 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
                 //All failed ids will request reload
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -626,7 +626,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -659,13 +659,13 @@ namespace ResourceManager
 
                 }
 
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
                 m_CurrentTask = null;
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -678,14 +678,14 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
                 //All failed ids will request reload
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -712,7 +712,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -746,7 +746,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -785,13 +785,13 @@ namespace ResourceManager
                 }
 
                 m_FailedDownloadTask.Clear();
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -804,7 +804,7 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
@@ -825,7 +825,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -859,7 +859,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -898,13 +898,13 @@ namespace ResourceManager
                 }
 
                 m_FailedDownloadTask.Clear();
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -917,7 +917,7 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
@@ -934,7 +934,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -969,7 +969,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -1010,13 +1010,13 @@ namespace ResourceManager
                 m_FailedDownloadTask.Clear();
                 // The result stays -1 during downloading. If all five passes end with failures,
                 // nothing overwrites it, so the caller sees -1 after the coroutine ends.
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -1029,7 +1029,7 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
@@ -1047,7 +1047,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -1083,7 +1083,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -1122,13 +1122,13 @@ namespace ResourceManager
                 }
 
                 m_FailedDownloadTask.Clear();
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -1141,7 +1141,7 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
@@ -1159,7 +1159,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -1194,7 +1194,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -1233,13 +1233,13 @@ namespace ResourceManager
                 }
 
                 m_FailedDownloadTask.Clear();
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -1252,7 +1252,7 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
@@ -1270,7 +1270,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -1305,7 +1305,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -1344,13 +1344,13 @@ namespace ResourceManager
                 }
 
                 m_FailedDownloadTask.Clear();
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -1363,7 +1363,7 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
@@ -1381,7 +1381,7 @@ namespace ResourceManager
 
             if (m_bCancelled)
             {
-                m_TaskResult = -2;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                 yield break;
             }
 
@@ -1416,7 +1416,7 @@ namespace ResourceManager
             {
                 if (m_bCancelled)
                 {
-                    m_TaskResult = -2;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                     yield break;
                 }
 
@@ -1455,13 +1455,13 @@ namespace ResourceManager
                 }
 
                 m_FailedDownloadTask.Clear();
-                m_TaskResult = -1;
+                m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
                 for (int i = 0; i < m_DownloadTask.Count; i++)
                 {
                     if (m_bCancelled)
                     {
-                        m_TaskResult = -2;
+                        m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.USER_CANCELLED;
                         m_CurrentTask = null;
                         yield break;
                     }
@@ -1474,7 +1474,7 @@ namespace ResourceManager
 
                 if (m_FailedDownloadTask.Count <= 0)
                 {
-                    m_TaskResult = 1;
+                    m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
                     yield break;
                 }
 
@@ -1529,7 +1529,7 @@ namespace ResourceManager
             m_CurrentTask = null;
             m_DownloadResDelta = 0.0f;
             m_DownloadResOffset = 0.0f;
-            m_TaskResult = 1;
+            m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.OK;
         }
 
         /// <summary>
@@ -1539,17 +1539,17 @@ namespace ResourceManager
         int ConvertPlatformInt(RuntimePlatform plat)
         {
             if (plat == RuntimePlatform.Android || plat == RuntimePlatform.WindowsEditor)
-                return 1;
+                return (int)WebPlatType.ANDROID;
             if (plat == RuntimePlatform.IPhonePlayer || plat == RuntimePlatform.OSXEditor)
-                return 2;
+                return (int)WebPlatType.IOS;
 
-            return 0;
+            return (int)WebPlatType.DESKTOP;
         }
 
         //the task return value
         //May be utilized from other object
         [HideInInspector]
-        public int m_TaskResult = -1;
+        public int m_TaskResult = (int)COREModule.EM_COREMODULE_RESULT.FAILED;
 
         /// <summary>
         /// Signature of a coroutine that fetches info or builds tasks and reports through
