@@ -556,7 +556,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -649,7 +649,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -774,7 +774,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -887,7 +887,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -997,7 +997,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -1111,7 +1111,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -1222,7 +1222,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -1333,7 +1333,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {
@@ -1444,7 +1444,7 @@ namespace ResourceManager
                 {
                     if (m_DownloadTask.Count > 0)
                     {
-                        m_DownloadResDelta = ((float)1.0) / System.Convert.ToSingle(m_DownloadTask.Count);
+                        m_DownloadResDelta = 1.0f / m_DownloadTask.Count;
                     }
                     else
                     {

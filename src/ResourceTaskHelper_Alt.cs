@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -385,8 +384,7 @@ namespace ResourceManager
                 queryInfoSet.Add(id); // get all request again
                 downloadIDSet.Add(id); // intersection of info
             }
-            var filterdele = GetFilterDele(cache, resType);
-            filterdele(queryInfoSet);
+            GetFilterDele(cache, resType)(queryInfoSet);
 
             //-------
             // single res request once in this version, since many routine are singleton.
@@ -441,7 +439,7 @@ namespace ResourceManager
                 {
                     // The delta is set once from the first pass's task count, so retry passes add
                     // to the same scale, for example 4 tasks give 0.25 each.
-                    progressclass.m_DownloadResDelta = 1.0f / Convert.ToSingle(count);
+                    progressclass.m_DownloadResDelta = 1.0f / count;
                 }
 
                 // [ process 3 ] download from "partial" set info dict [ summation of 2 ]
@@ -453,8 +451,7 @@ namespace ResourceManager
                 queryInfoSet.Clear();
                 result.m_Result = (int)COREModule.EM_COREMODULE_RESULT.FAILED; // reset error id
 
-                int i;
-                for (i = 0; i < count; i++)
+                for (int i = 0; i < count; i++)
                 {
                     // user cancel
                     if (result.m_bCancelled)
@@ -724,7 +721,7 @@ namespace ResourceManager
                 // update delta
                 if (progressclass.m_DownloadResDelta < m_mindelta)
                 {
-                    progressclass.m_DownloadResDelta = 1.0f / Convert.ToSingle(count);
+                    progressclass.m_DownloadResDelta = 1.0f / count;
                 }
 
                 // [ process 3 ] download from "partial" set info dict [ summation of 2 ]
@@ -736,8 +733,7 @@ namespace ResourceManager
                 queryInfoSet.Clear();
                 result.m_Result = (int)COREModule.EM_COREMODULE_RESULT.FAILED; // reset error id
 
-                int i;
-                for (i = 0; i < count; i++)
+                for (int i = 0; i < count; i++)
                 {
                     // user cancel
                     if (result.m_bCancelled)
