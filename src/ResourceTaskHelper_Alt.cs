@@ -443,7 +443,6 @@ namespace ResourceManager
                 }
 
                 // [ process 3 ] download from "partial" set info dict [ summation of 2 ]
-                // task 7:: download ( 7.1: target, 7.2: model )
                 // [ web can be error, and will re-request -> change to web yield / foreach model ]
 
                 // start download from file server => 2017/6/13 update
@@ -725,7 +724,6 @@ namespace ResourceManager
                 }
 
                 // [ process 3 ] download from "partial" set info dict [ summation of 2 ]
-                // task 7:: download ( 7.1: target, 7.2: model )
                 // [ web can be error, and will re-request -> change to web yield / foreach model ]
 
                 // start download from file server => 2017/6/13 update
